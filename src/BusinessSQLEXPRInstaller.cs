@@ -559,8 +559,8 @@ namespace autoSQLEXPRInstall
 
         /// <summary>
         /// Unlike restore, fullPath is empty here, so the MDF file is resolved against the process
-        /// working directory and not the source folder. Connection failures are returned as
-        /// messages, not thrown.
+        /// working directory and not the source folder, and the server is given its full path.
+        /// Connection failures are returned as messages, not thrown.
         /// </summary>
         public string AttachDatabase(string _optionalMDFFileName, string _optionalSAUsername, string _optionalSAPassword)
         {
@@ -582,7 +582,7 @@ namespace autoSQLEXPRInstall
             {
                 return @StringTable.j(-1271582046) + fullFileName + @StringTable.j(-1271582050);
             }
-            fullFileName = @StringTable.j(-1271581431) + fullFileName + @StringTable.j(-1271581439); 
+            fullFileName = @StringTable.j(-1271581431) + Path.GetFullPath(fullFileName) + @StringTable.j(-1271581439);
 
             new SQLDMO.Application();
             SQLDMO.SQLServer sqlServer = new SQLDMO.SQLServer();

@@ -3,9 +3,10 @@
 // SQLDMO_DATA (default: SQLDMO under the system temp folder, made when first used). The default
 // instance (server name "") is that folder, a named server a subfolder of its name. Each server
 // keeps its databases in the file "catalog", a line per database file: name, logical name and
-// physical path, tab-separated. Logins and passwords are not checked: SQL Server's sign-in is not
-// rebuilt. File lists are split on the marks the program writes them with, read from its own
-// string table.
+// physical path, tab-separated. Like a server process, it takes a relative path as relative to
+// its own folder, not to the program's working folder. Logins and passwords are not checked:
+// SQL Server's sign-in is not rebuilt. File lists are split on the marks the program writes them
+// with, read from its own string table.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -102,7 +103,7 @@ namespace SQLDMO
             {
                 throw new Exception("Database '" + name + "' already exists.");
             }
-            List<string> paths = FileList.Split(files);
+            List<string> paths = FileList.Split(files).Select(path => Path.Combine(_folder, path)).ToList();
             if (File.Exists(paths[0]) == false)
             {
                 throw new Exception("Data file not found: " + paths[0]);

@@ -32,6 +32,14 @@ namespace autoSQLEXPRInstall.Tests
             Assert.False(_installer.IsDatabaseExist());
             AttachBiz();
             Assert.True(_installer.IsDatabaseExist());
+
+            // A relative data file is found in the working folder, and the server is told where.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string relativeFile = Path.Combine(Path.GetFileName(WorkFolder), "rel.mdf");
+            File.WriteAllText(relativeFile, "rel data");
+            BusinessSQLEXPRInstaller relative = new BusinessSQLEXPRInstaller("PC", "", "Rel");
+            Assert.Equal("", relative.AttachDatabase(relativeFile, "", ""));
+            Assert.True(relative.IsDatabaseExist());
         }
 
         [Fact]
