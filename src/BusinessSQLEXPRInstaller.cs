@@ -87,8 +87,8 @@ namespace autoSQLEXPRInstall
         /// <summary>
         /// Returns the first subkey whose _keyName value matches _keyvalue, ignoring case. Subkeys
         /// without that value throw on ToString and are skipped by the empty catch. The matched key
-        /// is opened writable, so the caller needs write access to the parent. It returns null when
-        /// nothing matches or the parent has no subkeys.
+        /// is opened writable, so the caller needs write access to the parent; the others are closed.
+        /// It returns null when nothing matches or the parent has no subkeys.
         /// </summary>
         protected RegistryKey GetRegistryBySubFolderKeyName(RegistryKey _registryKey,string _keyName,string _keyvalue)
         {
@@ -109,6 +109,10 @@ namespace autoSQLEXPRInstall
                 }
                 catch
                 {
+                }
+                if (subKey != null)
+                {
+                    subKey.Close();
                 }
             }
             return null;
@@ -178,9 +182,11 @@ namespace autoSQLEXPRInstall
                 if (dbTemp.Name!=null
                     && dbTemp.Name.Trim().ToLower()==_DatabaseName.Trim().ToLower())
                 {
+                    sqlServer.DisConnect();
                     return true;
                 }
             }
+            sqlServer.DisConnect();
             return false;
         }
 
@@ -439,6 +445,7 @@ namespace autoSQLEXPRInstall
         /// </summary>
         public void BackupDatabase(string _dbname, string _backupName, string _optionalSAUsername, string _optionalSAPassword)
         {
+            SQLDMO._SQLServer sqlServer = null;
             try
             {
                 if (_optionalSAUsername != string.Empty)
@@ -457,7 +464,7 @@ namespace autoSQLEXPRInstall
                     File.Delete(fullFileName);
                 }
                 SQLDMO.Backup backupTemp = new SQLDMO.Backup();
-                SQLDMO._SQLServer sqlServer = new SQLDMO.SQLServer();
+                sqlServer = new SQLDMO.SQLServer();
                 sqlServer.Connect(_ComputerInstanceName, _UserName, _SAPassword);
                 backupTemp.Action = SQLDMO.SQLDMO_BACKUP_TYPE.SQLDMOBackup_Database;
                 backupTemp.Database = _dbname;
@@ -466,11 +473,17 @@ namespace autoSQLEXPRInstall
                 backupTemp.BackupSetDescription = @StringTable.j(-1271581415);
                 backupTemp.Initialize = true;
                 backupTemp.SQLBackup(sqlServer);
-                sqlServer.DisConnect();
             }
             catch(Exception exTemp)
             {
                 throw new Exception(@StringTable.j(-1271581981) + exTemp.Message);
+            }
+            finally
+            {
+                if (sqlServer != null)
+                {
+                    sqlServer.DisConnect();
+                }
             }
         }
 
@@ -482,6 +495,7 @@ namespace autoSQLEXPRInstall
         /// </summary>
         public string RestoreDatabase(string _optionalMDFFileName, string _optionalSAUsername, string _optionalSAPassword)
         {
+            SQLDMO.SQLServer sqlServer = null;
             try
             {
                 if (_optionalSAUsername != string.Empty)
@@ -503,7 +517,7 @@ namespace autoSQLEXPRInstall
                     return @StringTable.j(-1271582046) + fullFileName + @StringTable.j(-1271582050);
                 }
 
-                SQLDMO.SQLServer sqlServer = new SQLDMO.SQLServer();
+                sqlServer = new SQLDMO.SQLServer();
                 SQLDMO.Registry2 sqlRegistry=null;
                 sqlServer.Connect( _ComputerInstanceName, _UserName, _SAPassword);
                 sqlRegistry = ((SQLDMO.Registry2)(sqlServer.Registry));
@@ -548,11 +562,17 @@ namespace autoSQLEXPRInstall
                 restoreDB.FileNumber = 1;
                 restoreDB.ReplaceDatabase = true;
                 restoreDB.SQLRestore(sqlServer);
-                sqlServer.DisConnect();
             }
             catch (Exception exTemp)
             {
                 return @StringTable.j(-1271582153) + exTemp.Message;
+            }
+            finally
+            {
+                if (sqlServer != null)
+                {
+                    sqlServer.DisConnect();
+                }
             }
             return string.Empty;
         }
@@ -590,11 +610,14 @@ namespace autoSQLEXPRInstall
             {
                 sqlServer.Connect(_ComputerInstanceName, _UserName, _SAPassword);
                 sqlServer.AttachDB(_DatabaseName, fullFileName);
-                sqlServer.DisConnect();
             }
             catch(Exception exTemp)
             {
                 return @StringTable.j(-1271582153) + exTemp.Message;
+            }
+            finally
+            {
+                sqlServer.DisConnect();
             }
             return string.Empty;
         }
