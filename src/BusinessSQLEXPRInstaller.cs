@@ -200,9 +200,9 @@ namespace autoSQLEXPRInstall
             string productName = GetInstalltionProductName();
             // A missing parent key makes OpenSubKey return null, and the chained call then throws
             // NullReferenceException.
-            RegistryKey rkHKLM = Registry.ClassesRoot.OpenSubKey(@StringTable.j(-1271581087)).OpenSubKey(@StringTable.j(-1271581071));
+            RegistryKey rkHKCR = Registry.ClassesRoot.OpenSubKey(@StringTable.j(-1271581087)).OpenSubKey(@StringTable.j(-1271581071));
 
-            RegistryKey reKey = GetRegistryBySubFolderKeyName(rkHKLM, @StringTable.j(-1271581120), productName);
+            RegistryKey reKey = GetRegistryBySubFolderKeyName(rkHKCR, @StringTable.j(-1271581120), productName);
             if (reKey != null)
             {
                 return true;
@@ -258,11 +258,11 @@ namespace autoSQLEXPRInstall
             RegistryKey reKey = null;
             try
             {
-                RegistryKey rkHKLM = Registry.ClassesRoot.OpenSubKey(@StringTable.j(-1271581087)).OpenSubKey(@StringTable.j(-1271581071),true);
-                reKey = GetRegistryBySubFolderKeyName(rkHKLM, @StringTable.j(-1271581120), productName);
+                RegistryKey rkHKCR = Registry.ClassesRoot.OpenSubKey(@StringTable.j(-1271581087)).OpenSubKey(@StringTable.j(-1271581071),true);
+                reKey = GetRegistryBySubFolderKeyName(rkHKCR, @StringTable.j(-1271581120), productName);
                 if (reKey != null)
                 {
-                    rkHKLM.DeleteSubKeyTree(GetRegistryShortName(reKey.Name));
+                    rkHKCR.DeleteSubKeyTree(GetRegistryShortName(reKey.Name));
                 }
             }
             catch
@@ -272,8 +272,8 @@ namespace autoSQLEXPRInstall
             // and the block is skipped.
             try
             {
-                RegistryKey rkHKLM = Registry.ClassesRoot.OpenSubKey(@StringTable.j(-1271581087)).OpenSubKey(@StringTable.j(-1271580712),true);
-                rkHKLM.DeleteSubKeyTree(GetRegistryShortName(reKey.Name));
+                RegistryKey rkHKCR = Registry.ClassesRoot.OpenSubKey(@StringTable.j(-1271581087)).OpenSubKey(@StringTable.j(-1271580712),true);
+                rkHKCR.DeleteSubKeyTree(GetRegistryShortName(reKey.Name));
             }
             catch
             {
