@@ -374,9 +374,9 @@ namespace autoSQLEXPRInstall
             catch
             {
             }
-            // This step is outside any try. If path is still empty because the block at 216
-            // failed, Directory.Delete throws ArgumentException after all the registry cleanup has
-            // already run.
+            // This step is outside any try. If path is still empty because the block that reads
+            // the installation folder failed, Directory.Delete throws ArgumentException after all
+            // the registry cleanup has already run.
             Directory.Delete(path, true);
             
         }
