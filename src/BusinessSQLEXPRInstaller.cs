@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 
 namespace autoSQLEXPRInstall
 {
@@ -80,8 +79,7 @@ namespace autoSQLEXPRInstall
             {
                 return string.Empty;
             }
-            string productname = @StringTable.j(-1271581020) + strParts[1] + @StringTable.j(-1271581038);
-            return productname;
+            return @StringTable.j(-1271581020) + strParts[1] + @StringTable.j(-1271581038);
         }
 
         /// <summary>
@@ -143,8 +141,7 @@ namespace autoSQLEXPRInstall
         protected string GetRegistryShortName(string _name)
         {
             int index = _name.LastIndexOf('\\');
-            string shortName = _name.Substring(index + 1);
-            return shortName;
+            return _name.Substring(index + 1);
         }
 
         /// <summary>
@@ -162,8 +159,7 @@ namespace autoSQLEXPRInstall
                 // means changing this offset too.
                 newPath = _path.Substring(0, index + 3);
             }
-            DirectoryInfo tempDI = Directory.GetParent(newPath);
-            return tempDI.FullName;
+            return Directory.GetParent(newPath).FullName;
         }
 
         public bool IsDatabaseExist()
@@ -419,8 +415,7 @@ namespace autoSQLEXPRInstall
             FileStream file = new FileStream(configFileName, FileMode.Create, FileAccess.Write);
             StreamWriter sw = new StreamWriter(file);
 
-            StringBuilder sb = new StringBuilder(@StringTable.j(-1271581650) + ENUINSTALLPATH + @StringTable.j(-1271581234) + INSTALLPASSWORDPATH);
-            sw.WriteLine(sb.ToString());
+            sw.WriteLine(@StringTable.j(-1271581650) + ENUINSTALLPATH + @StringTable.j(-1271581234) + INSTALLPASSWORDPATH);
             sw.Close();
             file.Close();
 
@@ -518,9 +513,8 @@ namespace autoSQLEXPRInstall
                 }
 
                 sqlServer = new SQLDMO.SQLServer();
-                SQLDMO.Registry2 sqlRegistry=null;
                 sqlServer.Connect( _ComputerInstanceName, _UserName, _SAPassword);
-                sqlRegistry = ((SQLDMO.Registry2)(sqlServer.Registry));
+                SQLDMO.Registry2 sqlRegistry = (SQLDMO.Registry2)sqlServer.Registry;
                 string directory = Path.GetDirectoryName(fullFileName);
                 // Pointing the server's backup directory at the file's folder lets Files name only
                 // the file name, as set below.
